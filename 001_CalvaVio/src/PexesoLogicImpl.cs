@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Reactive;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
@@ -84,6 +85,7 @@ namespace CalvaVio
 			var revealTime = 0;
 
 			var revealedIndices = new HashSet<int>();
+			var turnedPairs = 0;
 
 			PexesoLogicProgressInfo pexesoDownloadProgress = null;
 
@@ -215,6 +217,7 @@ namespace CalvaVio
 					{
 						revealedIndex2 = index;
 						revealedCard2 = card;
+						turnedPairs++;
 
 						Device.BeginInvokeOnMainThread(() =>
 						{
@@ -263,7 +266,7 @@ namespace CalvaVio
 						// The game is finished once every dealt index has been matched.
 						if (revealedIndices.Count == pexesoBoard.Cards.Count())
 						{
-							return new PexesoLogicFinishedInfo();
+							return new PexesoLogicFinishedInfo(game, turnedPairs);
 						}
 					}
 				}

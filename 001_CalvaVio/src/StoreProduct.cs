@@ -1,0 +1,13 @@
+using System;
+
+namespace CalvaVio
+{
+  /// <summary>
+  /// A store's offer for one content locker.
+  /// </summary>
+  public class StoreProduct
+  {
+    public String ProductId;
+    public String Price;
+  }
+}
