@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace CalvaVio
@@ -12,7 +13,7 @@ namespace CalvaVio
 	public class SimpleBaseViewModel: INotifyPropertyChanged
 	{		
 		public event PropertyChangedEventHandler PropertyChanged;
-		public void OnPropertyChanged(string name)
+		public void OnPropertyChanged([CallerMemberName] string name = null)
 		{
 			var propertyChanged = this.PropertyChanged;
 			if (propertyChanged != null)

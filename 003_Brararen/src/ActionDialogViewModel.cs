@@ -12,9 +12,14 @@ namespace Brararen
 		{
 			get { return closable; }
 		}
-		public ActionDialogViewModel( string title, List<Entry> entries, bool closable = true ) : base( title, entries )
+		/// <summary>
+		/// Extra text shown under the title, such as the records after a game.
+		/// </summary>
+		public string InfoText { get; }
+		public ActionDialogViewModel( string title, List<Entry> entries, bool closable = true, string infoText = "" ) : base( title, entries )
 		{
 			this.closable = closable;
+			this.InfoText = infoText;
 
 			Command oldCommand = CloseCommand;
 			// Wraps the base close command so it runs unchanged but can only execute when

@@ -40,7 +40,7 @@ namespace Brararen
                 .Throttle(TimeSpan.FromMilliseconds(650))
                 .Subscribe(purchase =>
                 {
-                    PerformLoad(SyncMode.DELTA);
+                    PerformLoad(SyncMode.TryRemoteFallbackLocal);
                 });
         }
 

@@ -52,17 +52,18 @@ namespace Brararen
 
 	    protected LoadingViewModel()
 	    {
-	        // A manual reload asks for DELTA, while the first load on screen entry asks for HEAD.
+	        // A manual reload tries the service first, while the first load on screen entry tries
+	        // the local copy first.
 	        this.ReloadCommand = new Command(() =>
 	        {
-	            this.PerformLoad(SyncMode.DELTA);
+	            this.PerformLoad(SyncMode.TryRemoteFallbackLocal);
 	        });
 	    }
 
 	    public override void OnLoad()
         {
             base.OnLoad();
-            this.PerformLoad(SyncMode.HEAD);
+            this.PerformLoad(SyncMode.TryLocalThanRemote);
 	    }
 
 	    public override void OnUnload()

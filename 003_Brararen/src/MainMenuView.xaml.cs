@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CalvaVio;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 namespace Brararen
 {
     [XamlCompilation (XamlCompilationOptions.Compile)]

@@ -72,7 +72,7 @@ namespace Brararen
 						SelectedAlbum = null;
 						SelectedAlbumStub = null;
 						// Reloading from cache keeps the way back quick and works offline.
-						PerformLoad(SyncMode.Cache);
+						PerformLoad(SyncMode.TryLocalThanRemote);
                     }
                     else
                     {
@@ -173,7 +173,7 @@ namespace Brararen
                             SelectedAlbum = null;
                             SelectedAlbumStub = (viewModel as MediaAlbumViewModel).Model;
 
-                            PerformLoad(SyncMode.Cache);
+                            PerformLoad(SyncMode.TryLocalThanRemote);
                         }
                     });
 		}

@@ -90,6 +90,11 @@ namespace Brararen
                 .ObserveOn(MainThreadScheduler.Default)
                 .Subscribe(PexesoLogicInfo =>
                 {
+                    if (PexesoLogicInfo is PexesoLogicProgressInfo)
+                        Progress = (PexesoLogicInfo as PexesoLogicProgressInfo).Ratio;
+                    else if (PexesoLogicInfo is PexesoLogicStartInfo)
+                        IsLoading = false;
+
                     // Missing content wins over the records dialog; only the reload entry is
                     // offered.
                     if (PexesoLogicInfo.NeedsDownload)

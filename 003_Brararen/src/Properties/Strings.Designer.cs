@@ -194,5 +194,41 @@ namespace Brararen.Properties {
                 return ResourceManager.GetString("TextPexesoLoadingError", resourceCulture);
             }
         }
+        
+        public static string HeaderMissingContent {
+            get {
+                return ResourceManager.GetString("HeaderMissingContent", resourceCulture);
+            }
+        }
+        
+        public static string ButtonReload {
+            get {
+                return ResourceManager.GetString("ButtonReload", resourceCulture);
+            }
+        }
+        
+        public static string HeaderRecords {
+            get {
+                return ResourceManager.GetString("HeaderRecords", resourceCulture);
+            }
+        }
+        
+        public static string ButtonStart {
+            get {
+                return ResourceManager.GetString("ButtonStart", resourceCulture);
+            }
+        }
+        
+        public static string TextHighScores {
+            get {
+                return ResourceManager.GetString("TextHighScores", resourceCulture);
+            }
+        }
+        
+        public static string TextNoHighScores {
+            get {
+                return ResourceManager.GetString("TextNoHighScores", resourceCulture);
+            }
+        }
     }
 }

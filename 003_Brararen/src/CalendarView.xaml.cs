@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Brararen
+{
+	public partial class CalendarView : ContentView
+	{
+		public CalendarView()
+		{
+			InitializeComponent();
+		}
+	}
+}
