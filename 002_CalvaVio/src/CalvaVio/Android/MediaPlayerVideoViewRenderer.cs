@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Runtime;
 
+[assembly: ExportRenderer(typeof(CalvaVio.MediaPlayerVideoView), typeof(CalvaVio.Android.MediaPlayerVideoViewRenderer))]
+
 namespace CalvaVio.Android
 {
 	/// <summary>
