@@ -108,8 +108,12 @@ namespace Xamarin.Forms.Platform.Android
 		private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 		internal static readonly Dictionary<Type, Type> RendererTypes = new Dictionary<Type, Type>();
 
+		/// <summary>
+		/// A view that is shown only when its row is, such as a list cell's, gets its renderer now.
+		/// </summary>
 		public static IVisualElementRenderer GetRenderer(VisualElement bindable)
 		{
+			Attach(bindable);
 			return renderers.TryGetValue(bindable, out var renderer) ? renderer : null;
 		}
 
@@ -120,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
 		internal static void Attach(Element element)
 		{
 			var view = element as VisualElement;
-			if (view == null || GetRenderer(view) != null)
+			if (view == null || renderers.TryGetValue(view, out var existing))
 			{
 				return;
 			}
@@ -144,8 +148,7 @@ namespace Xamarin.Forms.Platform.Android
 		internal static void Detach(Element element)
 		{
 			var view = element as VisualElement;
-			var renderer = view == null ? null : GetRenderer(view);
-			if (renderer != null)
+			if (view != null && renderers.TryGetValue(view, out var renderer))
 			{
 				renderers.Remove(view);
 				renderer.View.DispatchDetachedFromWindow();

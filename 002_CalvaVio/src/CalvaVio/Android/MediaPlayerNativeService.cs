@@ -265,9 +265,9 @@ namespace CalvaVio.Android
 
 			private void stopPlayer(bool canSendState)
 			{
-				// Stop and the stop state only happen when actually playing, so stopping an idle
-				// or paused player publishes nothing.
-				if (mediaPlayer.IsPlaying)
+				// Stop and the stop state only happen for a started item, also one that has just
+				// completed, so stopping an idle player publishes nothing.
+				if (mediaPlayer.IsPlaying || Started)
 				{
 					mediaPlayer.Stop();
 					mediaPlayer.Reset();
