@@ -56,9 +56,9 @@ namespace Brararen.Tests
 
         public static ContentPage Page => Run(() => (ContentPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage);
 
-        public static MainMenuViewModel Menu => Run(() => (MainMenuViewModel)Page.Content.BindingContext);
+        public static MainMenuViewModel MainMenu => Run(() => (MainMenuViewModel)Page.Content.BindingContext);
 
-        public static MediaItemsViewModel Items => Run(() => ((MediaPlayerViewModel)Menu.MainViewModel).ItemsViewModel);
+        public static MediaItemsViewModel Items => Run(() => ((MediaPlayerViewModel)MainMenu.MainViewModel).ItemsViewModel);
 
         public static List<string> Log => Host.Log;
 
@@ -97,14 +97,23 @@ namespace Brararen.Tests
         /// <summary>
         /// Presses the shown image button with that image through its renderer's native click.
         /// </summary>
-        public static void Press(string image, Element root = null)
+        public static void Press(string image, Element root = null, object row = null)
         {
-            Click(Find<Xamarin.Forms.View>(view => image == ((view as IconButton)?.Source ?? (view as MenuButton)?.Source ?? (view as ExpandingButton)?.Source)?.File, root));
+            Click(WaitForOne<Xamarin.Forms.View>(view => image == ((view as IconButton)?.Source ?? (view as MenuButton)?.Source ?? (view as ExpandingButton)?.Source)?.File && (row == null || view.BindingContext == row), root));
         }
 
         public static void PressText(string title, Element root = null)
         {
-            Click(Find<ActionButton>(button => button.Title == title, root));
+            Click(WaitForOne<ActionButton>(button => button.Title == title, root));
+        }
+
+        /// <summary>
+        /// Waits until exactly one such view is shown, as a person waits for a screen to appear.
+        /// </summary>
+        public static T WaitForOne<T>(Func<T, bool> match, Element root = null) where T : Element
+        {
+            WaitFor(() => FindAll(match, root).Count == 1);
+            return Find(match, root);
         }
 
         public static void Click(VisualElement view)
@@ -143,7 +152,7 @@ namespace Brararen.Tests
             {
                 children.Add(cell.View);
             }
-            foreach (var child in children)
+            foreach (var child in children.Distinct())
             {
                 walk(child, found, match);
             }

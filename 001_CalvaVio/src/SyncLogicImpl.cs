@@ -31,6 +31,7 @@ namespace CalvaVio
         private readonly IPurchasesService purchasesService;
         private readonly IAuthenticationService authenticationService;
         private bool loggedIn;
+        private readonly SemaphoreSlim loginLock = new SemaphoreSlim(1);
 
         /// <summary>
         /// Also serves as the lock object guarding fileDownloadOwners and bgDownloadSubscriptions.
@@ -536,6 +537,21 @@ namespace CalvaVio
         /// errors still mark the session as logged in.
         /// </summary>
         private async Task assumeLoggedIn()
+        {
+            // One login at a time: requests that start together wait for it instead of each logging
+            // in and storing its own credentials.
+            await loginLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                await logIn().ConfigureAwait(false);
+            }
+            finally
+            {
+                loginLock.Release();
+            }
+        }
+
+        private async Task logIn()
         {
             if (loggedIn)
             {

@@ -180,6 +180,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			Context = activity;
 			Device.PlatformServices = new PlatformServices();
+			Ticker.SetDefault(null);
 			Device.SetIdiom(TargetIdiom.Tablet);
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			Platform.RendererTypes.Clear();
@@ -296,13 +297,12 @@ namespace Xamarin.Forms.Platform.Android
 		/// </summary>
 		private class LooperTicker : Ticker
 		{
-			private readonly Handler handler = new Handler(Looper.MainLooper);
 			private bool enabled;
 
 			protected override void EnableTimer()
 			{
 				enabled = true;
-				handler.PostDelayed(tick, 16);
+				new Handler(Looper.MainLooper).PostDelayed(tick, 16);
 			}
 
 			protected override void DisableTimer()
@@ -317,7 +317,7 @@ namespace Xamarin.Forms.Platform.Android
 					SendSignals(-1);
 					if (enabled)
 					{
-						handler.PostDelayed(tick, 16);
+						new Handler(Looper.MainLooper).PostDelayed(tick, 16);
 					}
 				}
 			}
