@@ -54,9 +54,9 @@ namespace Brararen.Tests
 
         public static void Run(Action call) => Host.Run(call);
 
-        public static ContentPage Page => Run(() => (ContentPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage);
+        public static ContentPage CurrentPage => Run(() => (ContentPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage);
 
-        public static MainMenuViewModel MainMenu => Run(() => (MainMenuViewModel)Page.Content.BindingContext);
+        public static MainMenuViewModel MainMenu => Run(() => (MainMenuViewModel)CurrentPage.Content.BindingContext);
 
         public static MediaItemsViewModel Items => Run(() => ((MediaPlayerViewModel)MainMenu.MainViewModel).ItemsViewModel);
 
@@ -70,7 +70,7 @@ namespace Brararen.Tests
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!Run(condition))
             {
-                Assert.True(DateTime.UtcNow < end, "timed out waiting");
+                Assert.True(DateTime.UtcNow < end, "timed out waiting; the host printed last:\n" + string.Join("\n", Log.Skip(Math.Max(0, Log.Count - 15))));
                 Thread.Sleep(20);
             }
         }
@@ -84,7 +84,7 @@ namespace Brararen.Tests
             return Run(() =>
             {
                 var found = new List<T>();
-                walk(root ?? Page, found, match ?? (view => true));
+                walk(root ?? CurrentPage, found, match ?? (view => true));
                 return found;
             });
         }

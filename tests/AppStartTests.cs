@@ -12,7 +12,7 @@ namespace Brararen.Tests
             using (new AppDriver())
             {
                 Assert.Contains("host: binding MediaPlayerNativeService", Log);
-                Assert.IsType<MainMenuView>(Page.Content);
+                Assert.IsType<MainMenuView>(CurrentPage.Content);
                 Press("btn_menu_player");
                 WaitFor(() => Items?.Items.Count > 0);
                 Assert.Equal(new[] { "Morning Songs", "Evening Songs", "Dancing Videos", "Animal Videos" }, Run(() => Items.Items.Select(item => item.Title)));

@@ -113,7 +113,7 @@ namespace Brararen.Tests
                 WaitFor(() => Row("Sunny Day").IsProgressVisible);
                 Options("Sunny Day");
                 Assert.Equal(new[] { "Cancel download" }, DialogEntries);
-                Host_Back();
+                Android.App.Host.PressBack();
                 WaitFor(() => Dialog == null);
                 WaitFor(() => Row("Sunny Day").DataFile.HasDownloaded && !Row("Sunny Day").IsProgressVisible);
 
@@ -199,15 +199,22 @@ namespace Brararen.Tests
                 Run(() => Find<Slider>(null, Find<MediaPlayerView>()).Value = 5000);
                 WaitFor(() => Log.Any(line => line.StartsWith("media player: seek to 750")));
 
-                Press("btn_next");
-                WaitFor(() => ((AudioTrack)Player.CurrentModel).Localizations.Default.Title == "Rain Drops");
-                Press("btn_previous");
-                WaitFor(() => ((AudioTrack)Player.CurrentModel).Localizations.Default.Title == "Sunny Day");
+                PressAndHear("btn_next", "Rain Drops");
+                PressAndHear("btn_previous", "Sunny Day");
 
                 WaitFor(() => ((AudioTrack)Player.CurrentModel).Localizations.Default.Title == "Rain Drops" && Player.IsStarted);
             }
         }
 
-        private static void Host_Back() => Android.App.Host.PressBack();
+        /// <summary>
+        /// Presses a player button and waits until the player has begun the track, as a person
+        /// hears it.
+        /// </summary>
+        private static void PressAndHear(string button, string title)
+        {
+            var started = Log.Count(line => line.StartsWith("media player: playing"));
+            Press(button);
+            WaitFor(() => ((AudioTrack)Player.CurrentModel).Localizations.Default.Title == title && Log.Count(line => line.StartsWith("media player: playing")) > started);
+        }
     }
 }

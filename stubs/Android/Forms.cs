@@ -128,6 +128,8 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				return;
 			}
+			// Android gives every view a native counterpart, and only such views are laid out.
+			view.IsPlatformEnabled = true;
 			var type = view.GetType();
 			while (type != null && !RendererTypes.ContainsKey(type))
 			{
@@ -180,6 +182,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			Context = activity;
 			Device.PlatformServices = new PlatformServices();
+			Device.Info = new ScreenInfo(activity.Resources.DisplayMetrics);
 			Ticker.SetDefault(null);
 			Device.SetIdiom(TargetIdiom.Tablet);
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
@@ -192,6 +195,20 @@ namespace Xamarin.Forms.Platform.Android
 				}
 			}
 			Host.Print("forms: initialized with " + Platform.RendererTypes.Count + " renderers");
+		}
+
+		private class ScreenInfo : DeviceInfo
+		{
+			private readonly global::Android.Util.DisplayMetrics metrics;
+
+			public ScreenInfo(global::Android.Util.DisplayMetrics metrics)
+			{
+				this.metrics = metrics;
+			}
+
+			public override Size PixelScreenSize { get { return new Size(metrics.WidthPixels, metrics.HeightPixels); } }
+			public override Size ScaledScreenSize { get { return new Size(metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density); } }
+			public override double ScalingFactor { get { return metrics.Density; } }
 		}
 
 		private class SystemResourcesProvider : ISystemResourcesProvider
@@ -331,11 +348,16 @@ namespace Xamarin.Forms.Platform.Android
 		protected void LoadApplication(Application application)
 		{
 			this.application = application;
-			application.DescendantAdded += (sender, e) => Platform.AttachTree(e.Element);
+			var metrics = Resources.DisplayMetrics;
+			var screen = new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
+			application.DescendantAdded += (sender, e) =>
+			{
+				Platform.AttachTree(e.Element);
+				(e.Element as Page)?.Layout(screen);
+			};
 			application.DescendantRemoved += (sender, e) => Platform.Detach(e.Element);
 			Platform.AttachTree(application);
-			var metrics = Resources.DisplayMetrics;
-			application.MainPage.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
+			application.MainPage.Layout(screen);
 			Host.Print("forms: showing " + application.MainPage.GetType().Name);
 		}
 
