@@ -23,8 +23,11 @@ namespace Brararen.Tests
         public readonly ContentServer.ContentServer Server;
         public readonly string DataDir = Directory.CreateTempSubdirectory("brararen-test").FullName;
 
+        private static int logStart;
+
         public AppDriver(int fileDelay = 0)
         {
+            logStart = Host.Log.Count;
             Server = new ContentServer.ContentServer(0, App.API_KEY, Path.Combine(AppContext.BaseDirectory, "data")) { FileDelay = fileDelay };
             Launch();
         }
@@ -60,7 +63,10 @@ namespace Brararen.Tests
 
         public static MediaItemsViewModel Items => Run(() => ((MediaPlayerViewModel)MainMenu.MainViewModel).ItemsViewModel);
 
-        public static List<string> Log => Host.Log;
+        /// <summary>
+        /// What the host and its devices printed since this driver started.
+        /// </summary>
+        public static List<string> Log => Host.Log.Skip(logStart).ToList();
 
         /// <summary>
         /// Waits until the condition, read on the main thread, holds.

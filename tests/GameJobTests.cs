@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CalvaVio;
 using Xamarin.Forms;
@@ -36,24 +37,53 @@ namespace Brararen.Tests
             }
         }
 
+        /// <summary>
+        /// Opens the free game from the games list and waits for its 24 cards.
+        /// </summary>
+        private static PexesoGameViewModel OpenGame(out List<PexesoImageView> cards, out Func<int, int> twin)
+        {
+            if (Run(() => MainMenu.RightViewModel == null))
+            {
+                Press("btn_menu_games");
+            }
+            WaitFor(() => (MainMenu.RightViewModel as GameItemsViewModel)?.Items.Count == 2);
+            TapRow<IGameItemViewModel>(game => game.Title == "Animals");
+            WaitFor(() => CurrentPage.Content is PexesoGameView && !((PexesoGameViewModel)CurrentPage.Content.BindingContext).IsLoading);
+            var board = Run(() => ((PexesoGameView)CurrentPage.Content).PexesoBoard);
+            WaitFor(() => board.Children.Count == 24);
+            cards = Run(() => board.Children.Cast<PexesoImageView>().ToList());
+            var faces = Run(() => board.Cards.Select(card => card.Item2).ToList());
+            twin = index => Enumerable.Range(0, 24).Single(other => other != index && faces[other] == faces[index]);
+            return Run(() => (PexesoGameViewModel)CurrentPage.Content.BindingContext);
+        }
+
+        /// <summary>
+        /// Turns over every pair not yet matched, then waits for the records dialog and its text.
+        /// </summary>
+        private static string FinishGame(PexesoGameViewModel game, List<PexesoImageView> cards, Func<int, int> twin, params int[] matched)
+        {
+            var done = new HashSet<int>(matched);
+            for (var index = 0; index < 24; index++)
+            {
+                if (done.Add(index) && done.Add(twin(index)))
+                {
+                    Tap(cards[index]);
+                    Tap(cards[twin(index)]);
+                }
+            }
+            WaitFor(() => game.DialogViewModel is ActionDialogViewModel);
+            Assert.Equal("Records", Run(() => ((ActionDialogViewModel)game.DialogViewModel).TitleText));
+            return Run(() => ((ActionDialogViewModel)game.DialogViewModel).InfoText);
+        }
+
         [Fact]
         public void MemoryCardGameDealsMatchesHidesPlaysSoundsAndFinishesWithRecords()
         {
             using (new AppDriver())
             {
-                Press("btn_menu_games");
-                WaitFor(() => (MainMenu.RightViewModel as GameItemsViewModel)?.Items.Count == 2);
-                TapRow<IGameItemViewModel>(game => game.Title == "Animals");
-                WaitFor(() => CurrentPage.Content is PexesoGameView && !((PexesoGameViewModel)CurrentPage.Content.BindingContext).IsLoading);
-                var game = Run(() => (PexesoGameViewModel)CurrentPage.Content.BindingContext);
+                var game = OpenGame(out var cards, out var twin);
                 Assert.Equal(1f, Run(() => game.Progress));
-                var board = Run(() => ((PexesoGameView)CurrentPage.Content).PexesoBoard);
-                WaitFor(() => board.Children.Count == 24);
-                var cards = Run(() => board.Children.Cast<PexesoImageView>().ToList());
-                var faces = Run(() => board.Cards.Select(card => card.Item2).ToList());
-                Func<int, int> twin = index => Enumerable.Range(0, 24).Single(other => other != index && faces[other] == faces[index]);
-
-                var stranger = Enumerable.Range(1, 23).First(index => faces[index] != faces[0]);
+                var stranger = Enumerable.Range(1, 23).First(index => index != twin(0));
                 Tap(cards[0]);
                 Tap(cards[stranger]);
                 WaitFor(() => cards[0].IsRevealed && cards[stranger].IsRevealed);
@@ -61,24 +91,43 @@ namespace Brararen.Tests
                 WaitFor(() => !cards[0].IsRevealed && !cards[stranger].IsRevealed, 3);
 
                 Press("btn_sound_on");
-                var matched = new System.Collections.Generic.HashSet<int>();
-                for (var index = 0; index < 24; index++)
-                {
-                    if (matched.Add(index) && matched.Add(twin(index)))
-                    {
-                        Tap(cards[index]);
-                        Tap(cards[twin(index)]);
-                    }
-                }
+                Assert.Equal("Fewest pairs turned: 13", FinishGame(game, cards, twin));
                 Assert.Equal(2, Log.Count(line => line.StartsWith("sound pool: playing")));
-                WaitFor(() => game.DialogViewModel is ActionDialogViewModel);
-                var records = Run(() => (ActionDialogViewModel)game.DialogViewModel);
-                Assert.Equal("Records", records.TitleText);
-                Assert.Equal("Fewest pairs turned: 13", records.InfoText);
                 WaitFor(() => cards.All(card => card.IsRevealed));
 
                 PressText("Back to start");
                 WaitFor(() => CurrentPage.Content is MainMenuView);
+            }
+        }
+
+        [Fact]
+        public void ThirdTapHidesTheShownPairAndRecordsKeepTheFewestPairs()
+        {
+            using (new AppDriver())
+            {
+                var game = OpenGame(out var cards, out var twin);
+                var second = Enumerable.Range(1, 23).First(index => index != twin(0));
+                var third = Enumerable.Range(1, 23).First(index => index != second && index != twin(0) && index != twin(second));
+                Tap(cards[0]);
+                Tap(cards[second]);
+                Tap(cards[third]);
+                WaitFor(() => !cards[0].IsRevealed && !cards[second].IsRevealed && cards[third].IsRevealed, 1);
+                Tap(cards[twin(third)]);
+                Assert.Equal("Fewest pairs turned: 13", FinishGame(game, cards, twin, third, twin(third)));
+                PressText("Back to start");
+                WaitFor(() => CurrentPage.Content is MainMenuView);
+
+                game = OpenGame(out cards, out twin);
+                Assert.Equal("Fewest pairs turned: 12", FinishGame(game, cards, twin));
+                PressText("Back to start");
+                WaitFor(() => CurrentPage.Content is MainMenuView);
+
+                game = OpenGame(out cards, out twin);
+                Tap(cards[0]);
+                Tap(cards[Enumerable.Range(1, 23).First(index => index != twin(0))]);
+                WaitFor(() => cards[0].IsRevealed);
+                WaitFor(() => !cards[0].IsRevealed, 3);
+                Assert.Equal("Fewest pairs turned: 12", FinishGame(game, cards, twin));
             }
         }
 

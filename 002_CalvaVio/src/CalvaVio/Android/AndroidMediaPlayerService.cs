@@ -101,9 +101,9 @@ namespace CalvaVio.Android
 			}
 
 			// The earlier subscription is disposed first so one completion never advances the list
-			// twice.
+			// twice, and the state it replays, which belongs to the earlier item, is skipped.
 			handlerSubscription?.Dispose();
-			handlerSubscription = mediaPlayerInitService.StateSubject.ObserveOn(MainThreadScheduler.Default).Subscribe(state =>
+			handlerSubscription = mediaPlayerInitService.StateSubject.Skip(1).ObserveOn(MainThreadScheduler.Default).Subscribe(state =>
 			{
 				// Only a stop that ends an item (started false, item changed) advances; pause and
 				// resume events carry item changed false.
