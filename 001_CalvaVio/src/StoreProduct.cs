@@ -7,7 +7,6 @@ namespace CalvaVio
   /// </summary>
   public class StoreProduct
   {
-    public String ProductId;
     public String Price;
   }
 }

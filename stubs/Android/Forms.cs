@@ -69,10 +69,6 @@ namespace Xamarin.Forms.Platform.Android
 		{
 		}
 
-		protected ViewRenderer(Context context) : base(context)
-		{
-		}
-
 		public void SetElement(VisualElement element)
 		{
 			var oldElement = Element;

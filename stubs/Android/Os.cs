@@ -31,11 +31,9 @@ namespace Android.OS
 
 		public static Looper MainLooper { get; private set; }
 
-		public System.Threading.Thread Thread { get; private set; }
-
 		public static void Prepare()
 		{
-			current = new Looper { Thread = System.Threading.Thread.CurrentThread };
+			current = new Looper();
 		}
 
 		public static void PrepareMainLooper()
@@ -91,14 +89,6 @@ namespace Android.OS
 				var index = queue.FindIndex(m => m.When > message.When);
 				queue.Insert(index < 0 ? queue.Count : index, message);
 				Monitor.PulseAll(queue);
-			}
-		}
-
-		internal void Remove(Handler handler, int what)
-		{
-			lock (queue)
-			{
-				queue.RemoveAll(m => m.Target == handler && m.Callback == null && m.What == what);
 			}
 		}
 
@@ -169,11 +159,6 @@ namespace Android.OS
 		{
 			Looper.Enqueue(new Message { What = what, Target = this }, delayMillis);
 			return true;
-		}
-
-		public void RemoveMessages(int what)
-		{
-			Looper.Remove(this, what);
 		}
 
 		public bool Post(Action action)

@@ -161,15 +161,6 @@ namespace Android.Views
 			}
 		}
 
-		public void RemoveView(View child)
-		{
-			if (children.Remove(child) && IsAttachedToWindow)
-			{
-				child.DispatchDetachedFromWindow();
-			}
-			child.Parent = null;
-		}
-
 		internal override void DispatchAttachedToWindow()
 		{
 			base.DispatchAttachedToWindow();

@@ -80,7 +80,7 @@ namespace CalvaVio.Android
 			query.PutStringArrayList("ITEM_ID_LIST", skus);
 			var details = checkResponse(getBillingService().GetSkuDetails(API_VERSION, activity.PackageName, ITEM_TYPE, query));
 			var productsBySku = details.GetStringArrayList("DETAILS_LIST").Select(JObject.Parse)
-				.ToDictionary(detail => (string)detail["productId"], detail => new StoreProduct { ProductId = (string)detail["productId"], Price = (string)detail["price"] });
+				.ToDictionary(detail => (string)detail["productId"], detail => new StoreProduct { Price = (string)detail["price"] });
 			foreach (var locker in contentLockers.Where(locker => locker.PlayStoreId != null && productsBySku.ContainsKey(locker.PlayStoreId)))
 			{
 				products[locker] = productsBySku[locker.PlayStoreId];
