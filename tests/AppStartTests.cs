@@ -12,6 +12,7 @@ namespace Brararen.Tests
             using (new AppDriver())
             {
                 Assert.Contains("host: binding MediaPlayerNativeService", Log);
+                Assert.Contains("answers: content view App", Log);
                 Assert.IsType<MainMenuView>(CurrentPage.Content);
                 Press("btn_menu_player");
                 WaitFor(() => Items?.Items.Count > 0);

@@ -14,7 +14,7 @@ namespace Brararen.Droid
 	[Activity(Label = "Brararen", MainLauncher = true, ScreenOrientation = ScreenOrientation.SensorLandscape)]
 	public class MainActivity : SelnenoMainActivity
 	{
-		public MainActivity() : base(InterfaceMode.Fullscreen, InterfaceOrientation.Landscape, AnalyticsFlags.None)
+		public MainActivity() : base(InterfaceMode.Fullscreen, InterfaceOrientation.Landscape, AnalyticsFlags.Fabric)
 		{
 		}
 
