@@ -23,7 +23,6 @@ namespace ContentServer
         private readonly Dictionary<string, JArray> collections = new Dictionary<string, JArray>();
         private readonly Dictionary<string, string> fileHashes = new Dictionary<string, string>();
         private readonly HashSet<string> tokens = new HashSet<string>();
-        private readonly HashSet<string> purchasedProducts = new HashSet<string>();
         private readonly string appToken;
         private readonly string filesDir;
 
@@ -34,6 +33,9 @@ namespace ContentServer
         /// </summary>
         public int FileDelay { get; set; }
 
+        /// <summary>
+        /// The product ids of the recorded purchases, in order; a listed product's lockers are open.
+        /// </summary>
         public List<string> Purchases { get; } = new List<string>();
 
         /// <summary>
@@ -159,10 +161,9 @@ namespace ContentServer
                 foreach (var purchase in readBody(request))
                 {
                     var productId = (string)purchase["product_id"];
-                    lock (purchasedProducts)
+                    lock (Purchases)
                     {
                         Purchases.Add(productId);
-                        purchasedProducts.Add(productId);
                     }
                     Console.WriteLine("content service: purchase of " + productId + " recorded");
                 }
@@ -174,9 +175,9 @@ namespace ContentServer
             }
             if (path == "/app_user_info")
             {
-                lock (purchasedProducts)
+                lock (Purchases)
                 {
-                    return Tuple.Create(200, (JToken)new JObject { ["store_buyer"] = purchasedProducts.Count > 0, ["play_store_buyer"] = purchasedProducts.Count > 0 });
+                    return Tuple.Create(200, (JToken)new JObject { ["store_buyer"] = Purchases.Count > 0, ["play_store_buyer"] = Purchases.Count > 0 });
                 }
             }
             if (!collections.ContainsKey(parts[0]))
@@ -218,9 +219,9 @@ namespace ContentServer
                     record["hash"] = hash(file);
                     record["extension"] = Path.GetExtension(file).TrimStart('.');
                 }
-                lock (purchasedProducts)
+                lock (Purchases)
                 {
-                    if (record["play_store_id"] != null && purchasedProducts.Contains((string)record["play_store_id"]))
+                    if (record["play_store_id"] != null && Purchases.Contains((string)record["play_store_id"]))
                     {
                         record["locked"] = false;
                     }
