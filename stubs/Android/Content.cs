@@ -53,7 +53,6 @@ namespace Android.Content
 		private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
 		public string Action { get; }
-		public string Package { get; private set; }
 		internal Type ComponentType { get; }
 
 		public Intent()
@@ -70,9 +69,11 @@ namespace Android.Content
 			ComponentType = type;
 		}
 
+		/// <summary>
+		/// The host finds a service by the intent's action alone.
+		/// </summary>
 		public Intent SetPackage(string packageName)
 		{
-			Package = packageName;
 			return this;
 		}
 

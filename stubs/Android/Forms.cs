@@ -344,8 +344,7 @@ namespace Xamarin.Forms.Platform.Android
 		protected void LoadApplication(Application application)
 		{
 			this.application = application;
-			var metrics = Resources.DisplayMetrics;
-			var screen = new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
+			var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
 			application.DescendantAdded += (sender, e) =>
 			{
 				Platform.AttachTree(e.Element);

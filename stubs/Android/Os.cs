@@ -61,7 +61,7 @@ namespace Android.OS
 					}
 					else
 					{
-						message.Target.DispatchMessage(message);
+						message.Target.HandleMessage(message);
 					}
 				}
 				catch (Exception e)
@@ -131,11 +131,6 @@ namespace Android.OS
 
 		public virtual void HandleMessage(Message msg)
 		{
-		}
-
-		internal void DispatchMessage(Message msg)
-		{
-			HandleMessage(msg);
 		}
 
 		public Message ObtainMessage(int what, object obj)

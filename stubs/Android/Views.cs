@@ -231,15 +231,15 @@ namespace Android.Widget
 	{
 		public new class LayoutParams : Android.Views.ViewGroup.LayoutParams
 		{
-			private readonly List<LayoutRules> rules = new List<LayoutRules>();
-
 			public LayoutParams(int width, int height) : base(width, height)
 			{
 			}
 
+			/// <summary>
+			/// Views here are laid out by their size alone, so a rule changes nothing.
+			/// </summary>
 			public void AddRule(LayoutRules verb)
 			{
-				rules.Add(verb);
 			}
 		}
 
