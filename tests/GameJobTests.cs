@@ -82,6 +82,7 @@ namespace Brararen.Tests
             using (new AppDriver())
             {
                 var game = OpenGame(out var cards, out var twin);
+                var gameView = Run(() => CurrentPage.Content);
                 Assert.Equal(1f, Run(() => game.Progress));
                 var stranger = Enumerable.Range(1, 23).First(index => index != twin(0));
                 Tap(cards[0]);
@@ -97,6 +98,7 @@ namespace Brararen.Tests
 
                 PressText("Back to start");
                 WaitFor(() => CurrentPage.Content is MainMenuView);
+                Assert.Null(Run(() => gameView.BindingContext));
             }
         }
 

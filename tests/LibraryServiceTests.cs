@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -79,6 +80,10 @@ namespace Brararen.Tests
                 Assert.All(progress.GroupBy(step => step.Total), steps => Assert.Equal(steps.Key, steps.Last().Done));
                 Assert.True(games[0].QuizQuestions[1].QuizAnswers[1].Localizations.Default.VersionedImage.HasDownloaded);
                 Assert.True(games[1].Image.IsLocalFileUpToDate);
+
+                Assert.ThrowsAny<Exception>(() => library.Rest.GetModels<QuizGame>(new List<int> { 1, 3 }, RestCaching.ForceLocal).Wait());
+                var store = SelnenoInjector.GetService<ILocalPathService>().GetDirectoryPath(PathType.Persistent, RestServiceImpl.DIR_NAME);
+                File.Open(Path.Combine(store, "QuizGame:1"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             }
         }
     }

@@ -5,6 +5,8 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CalvaVio;
 using CalvaVio.Model.Implementation.Pexeso;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xunit;
 using static Brararen.Tests.AppDriver;
 
@@ -210,6 +212,18 @@ namespace Brararen.Tests
                     Assert.True(awardsView.IsVisible);
                     Assert.Equal(2, container.Children.Count);
                 });
+            }
+        }
+    
+        [Fact]
+        public void SizedLayoutBoundsSetsTheRectangleOfTheDevice()
+        {
+            using (new AppDriver())
+            {
+                var box = Run(() => new BoxView().LoadFromXaml("<BoxView xmlns=\"http://xamarin.com/schemas/2014/forms\" xmlns:selneno=\"clr-namespace:CalvaVio;assembly=CalvaVio\" "
+                    + "AbsoluteLayout.LayoutBounds=\"{selneno:SizedLayoutBounds Phone={selneno:LayoutBounds XY=0.5, WH=0.2}, Tablet={selneno:LayoutBounds XY=0.25, WH=0.5}}\" />"));
+                var phone = SelnenoInjector.GetService<IDeviceInfoService>().IsPhone;
+                Assert.Equal(phone ? new Rectangle(0.5, 0.5, 0.2, 0.2) : new Rectangle(0.25, 0.25, 0.5, 0.5), AbsoluteLayout.GetLayoutBounds(box));
             }
         }
     }

@@ -107,6 +107,8 @@ namespace CalvaVio
                     }
                     if (ViewModel != null)
                     {
+                        // A newer view model set during the animation must not be bound to this view.
+                        var viewModel = ViewModel;
                         View view = PreloadView(getViewType(ViewModel));
                         // Animation context first; the real view model is bound only after the
                         // show animation.
@@ -114,7 +116,7 @@ namespace CalvaVio
                         ViewModel.OnPrepareView(view);
                         view.IsVisible = true;
                         await performShowAnimation();
-                        view.BindingContext = ViewModel;
+                        view.BindingContext = viewModel;
                     }
                     // A null view model leaves the container hidden.
                     IsVisible = ViewModel != null;

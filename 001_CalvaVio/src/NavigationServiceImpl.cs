@@ -49,8 +49,9 @@ namespace CalvaVio
             // Unprepared before the pop so the view is still on screen during the animation.
             viewModel.OnUnprepareView(currentPage.Content);
             await targetPage.PopAsync(animated);
-            // OnUnload runs only after the pop animation finishes.
+            // OnUnload runs only after the pop animation finishes; then the view is let go.
             viewModel.OnUnload();
+            releaseView(viewModel);
             return viewModel;
         }
 

@@ -39,8 +39,8 @@ namespace CalvaVio
         return url;
       }
 
-      String urlParameter = name + "=" + param;
-      // Value is not URL-encoded; any existing "?" switches the separator to "&".
+      String urlParameter = name + "=" + Uri.EscapeDataString(param);
+      // Any existing "?" switches the separator to "&".
       return url + (url.Contains("?") ? "&" : "?") + urlParameter;
     }
   }

@@ -78,11 +78,14 @@ namespace CalvaVio {
             string storeDirectory = localPathService.GetDirectoryPath(PathType.Persistent, DIR_NAME);
             return getForCaching(
                 caching,
+                // Each stream is disposed by its own read, also when another id's file is missing.
                 async () => (await Task.WhenAll(ids.Select(id => Path.Combine(storeDirectory,
                     typeof(T).Name + NAME_COMPONENT_DELIM + id
-                )).Select(path => fileManager.GetFileReadStream(path)).ToList()
-                    .Select(stream => modelSerializer.Deserialize<T>(stream))
-                )).ToList(),
+                )).Select(async path => {
+                    using (var stream = fileManager.GetFileReadStream(path)) {
+                        return await modelSerializer.Deserialize<T>(stream);
+                    }
+                }))).ToList(),
                 () => getRemoteModel(
                     getAttribute<T, IdentityListRemoteGetAttribute>().Url
                         .Replace("{ids}", RequestUtils.GetIdsString(ids)),

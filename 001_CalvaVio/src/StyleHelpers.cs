@@ -76,7 +76,7 @@ namespace CalvaVio
 	{
 	}
 
-	public class SizedLayoutBounds : SizedObject<LayoutBounds>
+	public class SizedLayoutBounds : SizedObject<Rectangle>
 	{
 	}
 }

@@ -280,6 +280,11 @@ namespace CalvaVio
                             downloadingFiles.Remove(file);
                             fileDownloadOwners.Remove(file);
                         }
+                        // A finished or cancelled background batch no longer needs its subscription.
+                        if (background)
+                        {
+                            bgDownloadSubscriptions.Remove(files[0]);
+                        }
                     }
 
                     // Non-empty only when the loop ended without passing through the catch, e.g.
