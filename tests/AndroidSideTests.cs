@@ -52,6 +52,14 @@ namespace Brararen.Tests
                 Run(() => Player.Progress = 0.5f);
                 WaitFor(() => Log.Contains("media player: seek to 750 ms") && Math.Abs(Player.Progress - 0.5f) < 0.01);
                 Assert.Equal(1500, Run(() => Player.Duration));
+
+                var service = new CalvaVio.Android.MediaPlayerNativeService();
+                var binder = (CalvaVio.Android.MediaPlayerNativeService.LocalBinder)service.OnBind(null);
+                var handler = System.Threading.Tasks.Task.Run(() => binder.Handler);
+                System.Threading.Thread.Sleep(100);
+                service.OnCreate();
+                Assert.NotNull(handler.Result);
+                service.OnDestroy();
             }
         }
 

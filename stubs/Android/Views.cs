@@ -52,6 +52,10 @@ namespace Android.Views
 		public Surface(Android.Graphics.SurfaceTexture surfaceTexture)
 		{
 		}
+
+		public void Release()
+		{
+		}
 	}
 
 	public class View : Java.Lang.Object

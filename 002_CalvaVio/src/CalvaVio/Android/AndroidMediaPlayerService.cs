@@ -73,7 +73,8 @@ namespace CalvaVio.Android
 
 		public void Start(List<IPlayableModel> models, int index = 0)
 		{
-			if (playerHandler == null)
+			// An empty list has nothing to play.
+			if (playerHandler == null || models.Count == 0)
 			{
 				return;
 			}
@@ -81,11 +82,24 @@ namespace CalvaVio.Android
 			playableModels.Clear();
 			playableModels.AddRange(models);
 
-			// Clamps the start index into the list, e.g. index 7 with 3 models becomes 2; an empty
-			// list leaves -1 and the indexing below throws.
+			// Clamps the start index into the list, e.g. index 7 with 3 models becomes 2.
 			index = Math.Min(Math.Max(0, index), models.Count - 1);
 			playingIndex = index;
 			CurrentModel = models[index];
+
+			// The earlier subscription is disposed first so one completion never advances the list
+			// twice. The new one is made before the item starts, so the state it replays, which
+			// belongs to the earlier item, is skipped, and a stop of the new item is not.
+			handlerSubscription?.Dispose();
+			handlerSubscription = mediaPlayerInitService.StateSubject.Skip(1).ObserveOn(MainThreadScheduler.Default).Subscribe(state =>
+			{
+				// Only a stop that ends an item (started false, item changed) advances; pause and
+				// resume events carry item changed false.
+				if (!state.IsStarted && state.IsItemChanged)
+				{
+					StartNext();
+				}
+			});
 
 			var path = CurrentModel.LocalPlayablePath;
 
@@ -99,19 +113,6 @@ namespace CalvaVio.Android
 				// playable item at or after the index.
 				StartNext();
 			}
-
-			// The earlier subscription is disposed first so one completion never advances the list
-			// twice, and the state it replays, which belongs to the earlier item, is skipped.
-			handlerSubscription?.Dispose();
-			handlerSubscription = mediaPlayerInitService.StateSubject.Skip(1).ObserveOn(MainThreadScheduler.Default).Subscribe(state =>
-			{
-				// Only a stop that ends an item (started false, item changed) advances; pause and
-				// resume events carry item changed false.
-				if (!state.IsStarted && state.IsItemChanged)
-				{
-					StartNext();
-				}
-			});
 		}
 
 		public void StartPrevious()

@@ -13,6 +13,11 @@ namespace CalvaVio.Android
 
 		private readonly IDictionary<string, int> soundIds = new Dictionary<string, int>();
 
+		/// <summary>
+		/// The stream of each sound's last play, which Stop takes.
+		/// </summary>
+		private readonly IDictionary<string, int> streamIds = new Dictionary<string, int>();
+
 		public void Load(string path)
 		{
 			if (!soundIds.ContainsKey(path))
@@ -26,14 +31,18 @@ namespace CalvaVio.Android
 			// Loading on first play may not be finished when Play runs, so that first play can be
 			// silent.
 			Load(path);
-			soundPool.Play(soundIds[path], 1, 1, 0, 0, 1);
+			streamIds[path] = soundPool.Play(soundIds[path], 1, 1, 0, 0, 1);
 		}
 
 		public void Unload(string path)
 		{
 			if (soundIds.ContainsKey(path))
 			{
-				soundPool.Stop(soundIds[path]);
+				if (streamIds.ContainsKey(path))
+				{
+					soundPool.Stop(streamIds[path]);
+					streamIds.Remove(path);
+				}
 				soundPool.Unload(soundIds[path]);
 				soundIds.Remove(path);
 			}

@@ -122,8 +122,8 @@ namespace CalvaVio.Android
 
 			public void OnServiceConnected(ComponentName name, IBinder service)
 			{
-				// The handler can be null if the handler thread has not yet run its setup; then
-				// commands stay ignored.
+				// The binder waits for the handler thread to make its handler; it is null only once
+				// the service has quit.
 				mediaPlayerInitService.PlayerHandler = (service as MediaPlayerNativeService.LocalBinder).Handler;
 
 				// A target view chosen before the binding finished gets its surface now.

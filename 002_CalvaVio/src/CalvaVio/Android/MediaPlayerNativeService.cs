@@ -167,11 +167,13 @@ namespace CalvaVio.Android
 					}
 					catch (IOException)
 					{
-						// A failed load leaves the player stopped and publishes no state.
+						// A failed load leaves the player stopped and publishes the stop, so the
+						// playlist moves on.
 						if (wakeLock.IsHeld)
 						{
 							wakeLock.Release();
 						}
+						initService.StateSubject.OnNext(new MediaPlayerState(false, true, true));
 					}
 				}
 				else if (msg.What == STOP_MSG_ID)
@@ -289,7 +291,17 @@ namespace CalvaVio.Android
 
 		public class HandlerThread : Java.Lang.Thread
 		{
-			public PlayerHandler Handler { get; private set; }
+			private readonly System.Threading.ManualResetEventSlim handlerCreated = new System.Threading.ManualResetEventSlim();
+			private PlayerHandler handler;
+
+			/// <summary>
+			/// Waits until Run has made the handler, so a service bound before that still gets it.
+			/// </summary>
+			public PlayerHandler Handler
+			{
+				get { handlerCreated.Wait(); return handler; }
+				private set { handler = value; handlerCreated.Set(); }
+			}
 
 			private readonly Context context;
 

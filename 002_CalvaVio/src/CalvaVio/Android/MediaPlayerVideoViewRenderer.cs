@@ -87,6 +87,7 @@ namespace CalvaVio.Android
 
 				textureView.SurfaceTextureDestroyed += (sender, evt) =>
 				{
+					surface?.Release();
 					surface = null;
 
 					if (Element != null)
