@@ -92,7 +92,6 @@ namespace Brararen.Tests
                 OpenGames();
                 Android.App.Host.PressBack();
                 WaitFor(() => MainMenu.LeftViewModel == null && MainMenu.RightViewModel == null && FindAll<BoxView>().Count == 0);
-                System.Threading.Thread.Sleep(500);
 
                 Press("btn_menu_tales");
                 var overlay = WaitForOne<BoxView>(view => true);

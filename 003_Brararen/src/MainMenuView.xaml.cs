@@ -58,9 +58,10 @@ namespace Brararen
 			// opacity.
 			view.IsVisible = true;
 			view.Opacity = 1;
-			await view.FadeTo (0);
-			// Hiding after the fade keeps the invisible overlay from catching taps.
-			view.IsVisible = false;
+			// Hiding after the fade keeps the invisible overlay from catching taps; a fade cut off
+			// by a newer show or hide leaves the view to that one.
+			if (!await view.FadeTo (0))
+				view.IsVisible = false;
 		}
 	}
 }
