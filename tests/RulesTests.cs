@@ -214,7 +214,7 @@ namespace Brararen.Tests
                 });
             }
         }
-    
+
         [Fact]
         public void SizedLayoutBoundsSetsTheRectangleOfTheDevice()
         {
