@@ -132,6 +132,8 @@ namespace Android.Views
 	{
 		public class LayoutParams : Java.Lang.Object
 		{
+			public const int MatchParent = -1;
+
 			public int Width { get; set; }
 			public int Height { get; set; }
 

@@ -39,7 +39,7 @@ namespace CalvaVio.Android
 
 		public bool IsPlayingVideo
 		{
-			get { return playerHandler?.IsPayingVideo ?? false; }
+			get { return playerHandler?.IsPlayingVideo ?? false; }
 		}
 
 		public IPlayableModel CurrentModel { get; private set; }

@@ -89,7 +89,7 @@ namespace CalvaVio.Android
 				private set { lastProgress = value; }
 			}
 
-			public bool IsPayingVideo
+			public bool IsPlayingVideo
 			{
 				get
 				{

@@ -67,7 +67,7 @@ namespace CalvaVio.Android
 
 				// Match parent until a video size is known; centred so the scaled texture sits in
 				// the middle.
-				var textureParams = new global::Android.Widget.RelativeLayout.LayoutParams(-1, -1);
+				var textureParams = new global::Android.Widget.RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 				textureParams.AddRule(LayoutRules.CenterInParent);
 
 				textureView.LayoutParameters = textureParams;
