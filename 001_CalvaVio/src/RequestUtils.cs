@@ -17,10 +17,10 @@ namespace CalvaVio
       List<int> sortData = new List<int>(ids);
       sortData.Sort();
 
-      String profile = String.Join(",", sortData);
+      String joinedIds = String.Join(",", sortData);
 
       // Always prefixed with 0; {3,1} gives "0,1,3" and empty gives "0,0".
-      return sortData.Count == 0 ? "0,0" : "0," + profile;
+      return sortData.Count == 0 ? "0,0" : "0," + joinedIds;
     }
 
     public static String GetTagsString(List<String> tags)

@@ -575,7 +575,7 @@ namespace CalvaVio
                 bool relogin = false;
                 if (error is System.Net.WebException)
                 {
-                    System.Net.HttpWebResponse response = ((System.Net.WebException)(object)error).Response as System.Net.HttpWebResponse;
+                    System.Net.HttpWebResponse response = ((System.Net.WebException)error).Response as System.Net.HttpWebResponse;
                     relogin = response != null && (response.StatusCode == System.Net.HttpStatusCode.Unauthorized || response.StatusCode == System.Net.HttpStatusCode.Forbidden);
                 }
                 else
@@ -599,7 +599,7 @@ namespace CalvaVio
         {
             // Collections are treated as enumerable of objects; a single model is wrapped in a
             // list.
-            IEnumerable<object> models = (obj is System.Collections.IEnumerable) ? (IEnumerable<object>)(object)obj : new List<object>() { obj };
+            IEnumerable<object> models = (obj is System.Collections.IEnumerable) ? (IEnumerable<object>)obj : new List<object>() { obj };
             List<ContentLocker> lockers =
                 models
                     .Where(model => model is LockableModel)
