@@ -32,16 +32,16 @@ namespace Brararen
 			noCloseTapGesture.Tapped += (sender, e) => { };
 			noClosableView.GestureRecognizers.Add(noCloseTapGesture);
 			// Builds from the default empty list until a binding replaces Entries.
-			refreshEtries();
+			refreshEntries();
 		}
 		protected override void OnPropertyChanged(string propertyName = null)
 		{
 			base.OnPropertyChanged(propertyName);
 			// Only replacing the Entries list rebuilds the buttons; adding to the same list in
 			// place does not.
-			if (propertyName == EntriesProperty.PropertyName) refreshEtries();
+			if (propertyName == EntriesProperty.PropertyName) refreshEntries();
 		}
-		private void refreshEtries()
+		private void refreshEntries()
 		{
 			entriesLayout.Children.Clear();
 			foreach(var entry in Entries) {

@@ -41,9 +41,9 @@ namespace Brararen
 			});
 		}
 
-		protected override void PerformLoad(SyncMode prefferedSyncMode)
+		protected override void PerformLoad(SyncMode preferredSyncMode)
 		{
-			base.PerformLoad(prefferedSyncMode);
+			base.PerformLoad(preferredSyncMode);
 			// The list is fixed and built locally, so there is no loading to wait for.
 			IsLoading = false;
 			Items = new List<AwardViewModel>()

@@ -9,12 +9,12 @@ namespace Brararen
 	[ViewModel(typeof(CalendarView))]
 	public class CalendarViewModel : HeaderedListViewModel<CalendarEventViewModel>
 	{
-		protected override void PerformLoad(SyncMode prefferedSyncMode)
+		protected override void PerformLoad(SyncMode preferredSyncMode)
 		{
-			base.PerformLoad(prefferedSyncMode);
+			base.PerformLoad(preferredSyncMode);
 			// The event list is built off the main thread and assigned on the main thread. Any
 			// error sets HasError, while IsLoading stays as it was.
-			LoadSubscription = SyncLogic.GetModel<CalendarStub, Calendar>(new List<string>() { "main" }, prefferedSyncMode)
+			LoadSubscription = SyncLogic.GetModel<CalendarStub, Calendar>(new List<string>() { "main" }, preferredSyncMode)
 				.Select((calendar) => calendar.CalendarEvents.Select((evt) => new CalendarEventViewModel(evt)).ToList())
 				.ObserveOn(MainThreadScheduler.Default)
 				.Subscribe((items) =>

@@ -9,7 +9,7 @@ namespace Brararen
 
 		public FontLabel ()
 		{	
-			updateFontFamilly();
+			updateFontFamily();
 		}
 
 		protected override void OnPropertyChanged (string propertyName = null)
@@ -19,7 +19,7 @@ namespace Brararen
 			// The family is recomputed whenever FontAttributes changes, so a value set in XAML
 			// after construction replaces the one chosen in the constructor.
 			if (propertyName == FontAttributesProperty.PropertyName) {
-				updateFontFamilly();
+				updateFontFamily();
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace Brararen
 			return request;
 		}
 
-		private void updateFontFamilly() {
+		private void updateFontFamily() {
 			// Bold and Bold|Italic share the bold family, and Italic shares the normal family. The
 			// third platform value is an empty string.
 			if (this.FontAttributes == (FontAttributes.Bold | FontAttributes.Italic)) {

@@ -37,12 +37,12 @@ namespace Brararen {
 			});
 		}
 
-		protected override void	PerformLoad (SyncMode prefferedSyncMode) {
-			base.PerformLoad (prefferedSyncMode);
+		protected override void	PerformLoad (SyncMode preferredSyncMode) {
+			base.PerformLoad (preferredSyncMode);
 
 			// An empty id list is passed, so all Pexeso stubs are requested under the preferred
 			// sync mode.
-			var pexesoStubsObservable = SyncLogic.GetStubs<PexesoGameStub> (new List<string> (), prefferedSyncMode)
+			var pexesoStubsObservable = SyncLogic.GetStubs<PexesoGameStub> (new List<string> (), preferredSyncMode)
 				.Select (pexesoStubs => pexesoStubs.Select (item => new PexesoItemViewModel (item) as IGameItemViewModel).ToList ());
 
 			// Results are marshalled to the main thread before touching bindable Items and flags.

@@ -86,7 +86,7 @@ namespace Brararen
 	    /// Base only cancels previous work and resets flags; overrides should call it first and
 	    /// then start the real load, ending by clearing IsLoading.
 	    /// </summary>
-	    protected virtual void PerformLoad(SyncMode prefferedSyncMode)
+	    protected virtual void PerformLoad(SyncMode preferredSyncMode)
 	    {
             if (LoadSubscription != null)
             {

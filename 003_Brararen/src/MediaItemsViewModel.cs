@@ -182,16 +182,16 @@ namespace Brararen
 		/// Each load clears Items first so the previous level's list does not show while the new
 		/// one loads.
 		/// </summary>
-		protected override void PerformLoad(SyncMode prefferedSyncMode)
+		protected override void PerformLoad(SyncMode preferredSyncMode)
 		{
-			base.PerformLoad(prefferedSyncMode);
+			base.PerformLoad(preferredSyncMode);
 
 			if (SelectedAlbumStub == null)
 			{
 				Items = new List<IMediaItemViewModel>();
 				Title = formerTitle;
 
-                LoadSubscription = SyncLogic.GetStubs<MediaAlbumStub>(albumTags, prefferedSyncMode)
+                LoadSubscription = SyncLogic.GetStubs<MediaAlbumStub>(albumTags, preferredSyncMode)
 													.Select(albums => albums.Select<MediaAlbumStub, IMediaItemViewModel>(album => new MediaAlbumViewModel(album)).ToList())
 												   .ObserveOn(MainThreadScheduler.Default)
 												   .Subscribe(
@@ -212,7 +212,7 @@ namespace Brararen
 				// Title switches to the album's, while the list title is kept in formerTitle.
 				Title = SelectedAlbumStub.Localizations.Default.Title;
 
-				LoadSubscription = SyncLogic.GetModel<MediaAlbum>(SelectedAlbumStub.Id, prefferedSyncMode)
+				LoadSubscription = SyncLogic.GetModel<MediaAlbum>(SelectedAlbumStub.Id, preferredSyncMode)
 							   .Select(
 					album =>
 					{

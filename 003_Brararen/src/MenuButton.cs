@@ -26,7 +26,7 @@ namespace Brararen
 			BindableProperty.Create<MenuButton, object>(w => w.CommandParameter, default(object), BindingMode.OneWay);
 
 		public object CommandParameter { 
-			get { return (object)GetValue(CommandParameterProperty); }
+			get { return GetValue(CommandParameterProperty); }
 			set { SetValue(CommandParameterProperty, value); }
 		}
 

@@ -79,25 +79,25 @@ namespace Brararen
 
 		private static readonly int CARDS_COUNT = 24;
 
-		protected override void PerformLoad(SyncMode prefferedSyncMode)
+		protected override void PerformLoad(SyncMode preferredSyncMode)
 		{
-			base.PerformLoad(prefferedSyncMode);
+			base.PerformLoad(preferredSyncMode);
 
             // Results are moved to the main thread because they replace DialogViewModel, which
             // drives the UI.
             LoadSubscription = pexesoLogic
                 .DownloadAndStart(pexesoId, CARDS_COUNT, pexesoBoard)
                 .ObserveOn(MainThreadScheduler.Default)
-                .Subscribe(PexesoLogicInfo =>
+                .Subscribe(pexesoLogicInfo =>
                 {
-                    if (PexesoLogicInfo is PexesoLogicProgressInfo)
-                        Progress = (PexesoLogicInfo as PexesoLogicProgressInfo).Ratio;
-                    else if (PexesoLogicInfo is PexesoLogicStartInfo)
+                    if (pexesoLogicInfo is PexesoLogicProgressInfo)
+                        Progress = (pexesoLogicInfo as PexesoLogicProgressInfo).Ratio;
+                    else if (pexesoLogicInfo is PexesoLogicStartInfo)
                         IsLoading = false;
 
                     // Missing content wins over the records dialog; only the reload entry is
                     // offered.
-                    if (PexesoLogicInfo.NeedsDownload)
+                    if (pexesoLogicInfo.NeedsDownload)
                         DialogViewModel = new ActionDialogViewModel(
                             Strings.HeaderMissingContent,
                             new List<SelnenoActionDialogViewModel.Entry>()
@@ -105,14 +105,14 @@ namespace Brararen
                                 new SelnenoActionDialogViewModel.Entry(Strings.ButtonReload, Reload)
                             },
                             true);
-                    else if (PexesoLogicInfo.ShowInfo)
+                    else if (pexesoLogicInfo.ShowInfo)
                         DialogViewModel = new ActionDialogViewModel(
                             Strings.HeaderRecords,
                             new List<SelnenoActionDialogViewModel.Entry> {
                                 new SelnenoActionDialogViewModel.Entry(Strings.ButtonStart, () => CloseCommand.Execute(null))
                             }, false,
-                            PexesoLogicInfo.Records.BestPairsCount >= 0 ?
-                                string.Format(Strings.TextHighScores, PexesoLogicInfo.Records.BestPairsCount) :
+                            pexesoLogicInfo.Records.BestPairsCount >= 0 ?
+                                string.Format(Strings.TextHighScores, pexesoLogicInfo.Records.BestPairsCount) :
                                 Strings.TextNoHighScores
                         );
                 },
