@@ -38,8 +38,8 @@ namespace Brararen
             var circle3 = this.Children.Where(v => GetPosition(v) == MainMenuPosition.Circle3);
             var circle4 = this.Children.Where(v => GetPosition(v) == MainMenuPosition.Circle4);
             var circle5 = this.Children.Where(v => GetPosition(v) == MainMenuPosition.Circle5);
-            var center1 = this.Children.Where(v => GetPosition(v) == MainMenuPosition.Center);
-            var center2 = this.Children.Where(v => GetPosition(v) == MainMenuPosition.BottomCenter);
+            var center = this.Children.Where(v => GetPosition(v) == MainMenuPosition.Center);
+            var bottomCenter = this.Children.Where(v => GetPosition(v) == MainMenuPosition.BottomCenter);
             var bottomLeft = this.Children.Where(v => GetPosition(v) == MainMenuPosition.BottomLeft);
             var bottomRight = this.Children.Where(v => GetPosition(v) == MainMenuPosition.BottomRight);
 
@@ -47,111 +47,111 @@ namespace Brararen
             double maxHeight = height - (2 * xPadding);
 
             // center section badge ( yPadding*2+height/2)
-            double center1Height = ((maxHeight) * 0.5) + (2 * yPadding);
+            double centerBandHeight = ((maxHeight) * 0.5) + (2 * yPadding);
 
             // center section preview 65% of the remaining height
-            double center2Height = (maxHeight - center1Height) * 0.65;
+            double topBandHeight = (maxHeight - centerBandHeight) * 0.65;
 
             // center section controls - bottom
-            double center3Height = (maxHeight) - center1Height - center2Height;
+            double bottomBandHeight = (maxHeight) - centerBandHeight - topBandHeight;
 
             // Start as extreme values so the first Circle3 item sets them; with no Circle3 the
             // side circles get the full width on the left and zero on the right.
-            double rightSideWidth = width;
-            double leftSideWidth = 0;
-            double sideHeight = 0;
-            double centerHeight = 0;
+            double circle3Left = width;
+            double circle3Right = 0;
+            double circle3Bottom = 0;
+            double bottomCenterY = 0;
 
             // Circle3 sits centred at the top in the first band; its left edge, right edge and
             // bottom become the limits for the side circles.
             foreach (var item in circle3)
             {
-                var request = item.Measure(double.PositiveInfinity, center2Height).Request;
+                var request = item.Measure(double.PositiveInfinity, topBandHeight).Request;
                 item.Layout(new Rectangle(
                     x + (width / 2) - (request.Width / 2),
-                    y + xPadding + (center2Height / 2) - (request.Height / 2),
+                    y + xPadding + (topBandHeight / 2) - (request.Height / 2),
                     request.Width,
                     request.Height));
 
-                rightSideWidth = Math.Min(rightSideWidth, item.X);
-                leftSideWidth = Math.Max(leftSideWidth, item.X + item.Width);
-                sideHeight = Math.Max(sideHeight, item.Y + item.Height);
+                circle3Left = Math.Min(circle3Left, item.X);
+                circle3Right = Math.Max(circle3Right, item.X + item.Width);
+                circle3Bottom = Math.Max(circle3Bottom, item.Y + item.Height);
             }
 
             // Centre item height is shrunk by both paddings and shifted down by one, leaving
             // yPadding gaps above and below inside its band.
-            foreach (var item in center1)
+            foreach (var item in center)
             {
-                var request = item.Measure(double.PositiveInfinity, center1Height).Request;
+                var request = item.Measure(double.PositiveInfinity, centerBandHeight).Request;
                 item.Layout(new Rectangle(
                     x + (width / 2) - (request.Width / 2),
-                    y + xPadding + center2Height + (center1Height / 2) - (request.Height / 2) + yPadding,
+                    y + xPadding + topBandHeight + (centerBandHeight / 2) - (request.Height / 2) + yPadding,
                     request.Width,
                     request.Height - (2 * yPadding)));
             }
 
-            foreach (var item in center2)
+            foreach (var item in bottomCenter)
             {
-                var request = item.Measure(double.PositiveInfinity, center3Height).Request;
+                var request = item.Measure(double.PositiveInfinity, bottomBandHeight).Request;
                 item.Layout(new Rectangle(
                     x + (width / 2) - (request.Width / 2),
-                    y + xPadding + center2Height + center1Height + (center3Height / 2) - (request.Height / 2),
+                    y + xPadding + topBandHeight + centerBandHeight + (bottomBandHeight / 2) - (request.Height / 2),
                     request.Width,
                     request.Height));
 
                 // Vertical midpoint of the bottom centre item; the bottom buttons are centred on
                 // this line, or on zero if there is none.
-                centerHeight = item.Y + item.Height / 2;
+                bottomCenterY = item.Y + item.Height / 2;
             }
 
 
             // Free width to the left and right of Circle3; each side circle is limited to half of
             // it minus padding so two circles fit per side.
-            var widthAll2 = rightSideWidth - xPadding;
-            var widthAll3 = width - leftSideWidth - xPadding;
-            double leftWidth = 0;
-            double rightWidth = 0;
+            var leftFreeWidth = circle3Left - xPadding;
+            var rightFreeWidth = width - circle3Right - xPadding;
+            double circle1CenterX = 0;
+            double circle5CenterX = 0;
 
             foreach (var item in circle1)
             {
-                var request = item.Measure((widthAll2 - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
+                var request = item.Measure((leftFreeWidth - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
                 item.Layout(new Rectangle(
                     x + xPadding,
-                    y + sideHeight,
+                    y + circle3Bottom,
                     request.Width,
                     request.Height));
 
                 // Horizontal centre of Circle1; BottomLeft is centred beneath it, as is
                 // BottomRight under Circle5.
-                leftWidth = item.X + item.Width / 2;
+                circle1CenterX = item.X + item.Width / 2;
             }
             foreach (var item in circle2)
             {
-                var request = item.Measure((widthAll2 - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
+                var request = item.Measure((leftFreeWidth - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
                 item.Layout(new Rectangle(
-                    rightSideWidth - yPadding - request.Width,
-                    y + (sideHeight / 2),
+                    circle3Left - yPadding - request.Width,
+                    y + (circle3Bottom / 2),
                     request.Width,
                     request.Height));
             }
             foreach (var item in circle4)
             {
-                var request = item.Measure((widthAll3 - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
+                var request = item.Measure((rightFreeWidth - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
                 item.Layout(new Rectangle(
-                    leftSideWidth + yPadding,
-                    y + (sideHeight / 2),
+                    circle3Right + yPadding,
+                    y + (circle3Bottom / 2),
                     request.Width,
                     request.Height));
             }
             foreach (var item in circle5)
             {
-                var request = item.Measure((widthAll3 - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
+                var request = item.Measure((rightFreeWidth - (2 * yPadding)) / 2, double.PositiveInfinity).Request;
                 item.Layout(new Rectangle(
                     x + width - xPadding - request.Width,
-                    y + sideHeight,
+                    y + circle3Bottom,
                     request.Width,
                     request.Height));
-                rightWidth = item.X + item.Width / 2;
+                circle5CenterX = item.X + item.Width / 2;
             }
 
             // bottom controls
@@ -163,14 +163,14 @@ namespace Brararen
                 // Bottom buttons are measured unconstrained and centred on a point rather than
                 // fitted into a band.
                 var request = item.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
-                item.Layout(new Rectangle(leftWidth - (request.Width / 2), centerHeight - (request.Height / 2), request.Width, request.Height));
+                item.Layout(new Rectangle(circle1CenterX - (request.Width / 2), bottomCenterY - (request.Height / 2), request.Width, request.Height));
             }
 
             // bottom area
             foreach (var item in bottomRight)
             {
                 var request = item.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
-                item.Layout(new Rectangle(rightWidth - (request.Width / 2), centerHeight - (request.Height / 2), request.Width, request.Height));
+                item.Layout(new Rectangle(circle5CenterX - (request.Width / 2), bottomCenterY - (request.Height / 2), request.Width, request.Height));
             }
 
             // Default children are laid out last over the full area, so they overlay everything
