@@ -147,11 +147,11 @@ namespace CalvaVio
 		/// </summary>
 		public virtual void OnLoad()
 		{
-			foreach (var childModelView in this.childViewModels.Values)
+			foreach (var childViewModel in this.childViewModels.Values)
 			{
-				if (!childModelView.IsLoaded)
+				if (!childViewModel.IsLoaded)
 				{
-					childModelView.OnLoad();
+					childViewModel.OnLoad();
 				}
 			}
 			this.IsLoaded = true;
@@ -159,11 +159,11 @@ namespace CalvaVio
 
 		public virtual void OnUnload()
 		{
-			foreach (var childModelView in this.childViewModels.Values)
+			foreach (var childViewModel in this.childViewModels.Values)
 			{
-				if (childModelView.IsLoaded)
+				if (childViewModel.IsLoaded)
 				{
-					childModelView.OnUnload();
+					childViewModel.OnUnload();
 				}
 			}
 			this.IsLoaded = false;
@@ -180,9 +180,9 @@ namespace CalvaVio
 		/// </summary>
 		public virtual bool OnBackPressed()
 		{
-			foreach (var childModelView in this.childViewModels.Values)
+			foreach (var childViewModel in this.childViewModels.Values)
 			{				
-				if (childModelView.OnBackPressed())
+				if (childViewModel.OnBackPressed())
 				{
 					return true;	
 				}
