@@ -101,25 +101,34 @@ namespace Brararen.Tests
         }
 
         /// <summary>
-        /// Presses the shown image button with that image through its renderer's native click.
+        /// Presses the shown image button with that image (in the row with that title, if given)
+        /// through its renderer's native click.
         /// </summary>
-        public static void Press(string image, Element root = null, object row = null)
+        public static void Press(string image, Element root = null, string rowTitle = null)
         {
-            Click(WaitForOne<Xamarin.Forms.View>(view => image == ((view as IconButton)?.Source ?? (view as MenuButton)?.Source ?? (view as ExpandingButton)?.Source)?.File && (row == null || view.BindingContext == row), root));
+            WaitForOne<Xamarin.Forms.View>(view => image == ((view as IconButton)?.Source ?? (view as MenuButton)?.Source ?? (view as ExpandingButton)?.Source)?.File && (rowTitle == null || (view.BindingContext as IMediaItemViewModel)?.Title == rowTitle), Click, root);
         }
 
         public static void PressText(string title, Element root = null)
         {
-            Click(WaitForOne<ActionButton>(button => button.Title == title, root));
+            WaitForOne<ActionButton>(button => button.Title == title, Click, root);
         }
 
         /// <summary>
-        /// Waits until exactly one such view is shown, as a person waits for a screen to appear.
+        /// Waits until exactly one such view is shown, as a person waits for a screen to appear,
+        /// and acts on it in the same main-thread call, before a reloaded list can replace it.
         /// </summary>
-        public static T WaitForOne<T>(Func<T, bool> match, Element root = null) where T : Element
+        public static void WaitForOne<T>(Func<T, bool> match, Action<T> action, Element root = null) where T : Element
         {
-            WaitFor(() => FindAll(match, root).Count == 1);
-            return Find(match, root);
+            WaitFor(() =>
+            {
+                var found = FindAll(match, root);
+                if (found.Count == 1)
+                {
+                    action(found[0]);
+                }
+                return found.Count == 1;
+            });
         }
 
         public static void Click(VisualElement view)

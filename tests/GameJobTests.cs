@@ -142,7 +142,7 @@ namespace Brararen.Tests
                 WaitFor(() => Items?.Items.Count == 4);
                 TapRow<IMediaItemViewModel>(item => item.Title == "Animal Videos");
                 WaitFor(() => Items.SelectedAlbum != null && Items.Items.Count == 2);
-                Press("btn_options_small", null, Run(() => Items.Items[0]));
+                Press("btn_options_small", null, "The Cat");
                 PressText("Download");
                 WaitFor(() => Items.Items[0].DataFile.HasDownloaded);
                 TapRow<IMediaItemViewModel>(item => item.Title == "The Cat");

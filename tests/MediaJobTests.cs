@@ -41,7 +41,7 @@ namespace Brararen.Tests
             }
             else
             {
-                Press("btn_options_small", null, Row(track));
+                Press("btn_options_small", null, track);
             }
             WaitFor(() => Dialog != null && FindAll<ActionDialogView>().Any(view => view.BindingContext == Dialog));
         }

@@ -94,8 +94,7 @@ namespace Brararen.Tests
                 WaitFor(() => MainMenu.LeftViewModel == null && MainMenu.RightViewModel == null && FindAll<BoxView>().Count == 0);
 
                 Press("btn_menu_tales");
-                var overlay = WaitForOne<BoxView>(view => true);
-                Run(() => ((TapGestureRecognizer)overlay.GestureRecognizers[0]).SendTapped(overlay));
+                WaitForOne<BoxView>(view => true, overlay => ((TapGestureRecognizer)overlay.GestureRecognizers[0]).SendTapped(overlay));
                 WaitFor(() => MainMenu.MainViewModel == null);
 
                 Android.App.Host.PressBack();
@@ -131,7 +130,7 @@ namespace Brararen.Tests
 
                 app.Restart();
                 Press("btn_menu_tales");
-                WaitFor(() => Items?.Items.Count == 2);
+                WaitFor(() => SelnenoInjector.GetService<IAuthenticationService>().Credentials != null && Items?.Items.Count == 2);
                 Assert.Equal(token, SelnenoInjector.GetService<IAuthenticationService>().Credentials.Token);
 
                 var port = app.Server.Port;
