@@ -91,10 +91,10 @@ namespace CalvaVio.Android
 		public Task<StorePurchase> StartPurchase(ContentLocker contentLocker)
 		{
 			var buyIntent = checkResponse(getBillingService().GetBuyIntent(API_VERSION, activity.PackageName, contentLocker.PlayStoreId, ITEM_TYPE, ""));
-			purchaseCompletion = new TaskCompletionSource<StorePurchase>();
+			var completion = purchaseCompletion = new TaskCompletionSource<StorePurchase>();
 			var pendingIntent = (PendingIntent)buyIntent.GetParcelable("BUY_INTENT");
 			activity.StartIntentSenderForResult(pendingIntent.IntentSender, REQUEST_CODE, new Intent(), 0, 0, 0);
-			return purchaseCompletion.Task;
+			return completion.Task;
 		}
 
 		/// <summary>
